@@ -41,13 +41,19 @@ namespace KNmRanreBD.Tests
             return p;
         }
 
-        private KNmRanre Conectar(string usuario = "pedro")
+        private KNmRanre Nuevo()
         {
             KNmRanre ranre = new KNmRanre();
             ranre.Set_Appserver("localhost", puerto.ToString());
+            return ranre;
+        }
+
+        private KNmRanre Conectar()
+        {
+            KNmRanre ranre = Nuevo();
             object datos;
             string error;
-            Assert.Equal(0, ranre.ProgramLogin(new object[] { usuario, "clave" }, out datos, out error));
+            Assert.Equal(0, ranre.ProgramLogin(new object[] { "pedro", "clave" }, out datos, out error));
             return ranre;
         }
 
@@ -56,20 +62,24 @@ namespace KNmRanreBD.Tests
             return salida.ToString().Split('\n').Count(l => l.StartsWith(inicio));
         }
 
+        /// <summary>Stops the stand-in and starts it again on the same port.</summary>
+        private void Reiniciar()
+        {
+            host.Abort();
+            host = KNmRanreWCF.Program.Hospedar(puerto);
+        }
+
         [Fact]
         public void ProgramLogin_DevuelveDatosOErrorConUsuarioVacio()
         {
-            KNmRanre ranre = new KNmRanre();
-            ranre.Set_Appserver("localhost", puerto.ToString());
+            KNmRanre ranre = Nuevo();
             object datos;
             string error;
             Assert.Equal(0, ranre.ProgramLogin(new object[] { "pedro", "clave" }, out datos, out error));
             Assert.Equal(new object[] { "pedro", "clave" }, (object[])datos);
             Assert.Equal("", error);
 
-            KNmRanre otro = new KNmRanre();
-            otro.Set_Appserver("localhost", puerto.ToString());
-            Assert.Equal(1, otro.ProgramLogin(new object[] { "" }, out datos, out error));
+            Assert.Equal(1, Nuevo().ProgramLogin(new object[] { "" }, out datos, out error));
             Assert.Contains("Usuario vacio", error);
         }
 
@@ -185,17 +195,10 @@ namespace KNmRanreBD.Tests
             Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
         }
 
-        private void Reiniciar()
-        {
-            host.Abort();
-            host = KNmRanreWCF.Program.Hospedar(puerto);
-        }
-
         [Fact]
         public void FallaDelServidor_VuelveComoCOMExceptionSinReintento()
         {
-            KNmRanre ranre = new KNmRanre();
-            ranre.Set_Appserver("localhost", puerto.ToString());
+            KNmRanre ranre = Nuevo();
             object datos;
             string error;
             COMException ex = Assert.Throws<COMException>(() => ranre.EjecutarSQL(new object[] { "SELECT 3" }, out datos, out error));
