@@ -13,7 +13,7 @@ namespace KNmRanreBD.Tests
     /// <summary>
     /// Each test goes through KNmRanre as a caller does (Set_Appserver, ProgramLogin, then the
     /// call) against the stand-in of stubs/KNmRanreWCF hosted in this process on a free port.
-    /// The stand-in's printed lines are kept in Salida.
+    /// The stand-in's printed lines are kept in salida.
     /// </summary>
     public class KNmRanreTests : IDisposable
     {

@@ -47,10 +47,16 @@ namespace KNmRanreWCF
             return arreglo == null ? Convert.ToString(valor) : "[" + string.Join(", ", arreglo.Select(Texto)) + "]";
         }
 
-        /// <summary>Prints the call and, but for the calls that need none, refuses a session that has not logged in.</summary>
-        private void Recibe(string operacion, params object[] valores)
+        /// <summary>Prints the call with the values that reached it.</summary>
+        private static void Imprime(string operacion, params object[] valores)
         {
             Console.WriteLine(operacion + "(" + string.Join(", ", valores.Select(Texto)) + ")");
+        }
+
+        /// <summary>Prints the call and refuses a session that has not logged in.</summary>
+        private void Recibe(string operacion, params object[] valores)
+        {
+            Imprime(operacion, valores);
             if (usuario == null)
                 throw new FaultException(operacion + ": la sesion no ha iniciado (ProgramLogin)");
         }
@@ -63,7 +69,7 @@ namespace KNmRanreWCF
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Console.WriteLine("ProgramLogin(" + Texto(pDataIN) + ")");
+            Imprime("ProgramLogin", (object)pDataIN);
             string nombre = pDataIN == null || pDataIN.Length == 0 ? null : Convert.ToString(pDataIN[0]);
             if (string.IsNullOrEmpty(nombre))
             {
@@ -79,7 +85,7 @@ namespace KNmRanreWCF
 
         public DateTime BuscarFechaServidor()
         {
-            Console.WriteLine("BuscarFechaServidor()");
+            Imprime("BuscarFechaServidor");
             return DateTime.Now;
         }
 
