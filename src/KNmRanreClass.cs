@@ -61,7 +61,8 @@ namespace KNmRanreBD
         /// <summary>
         /// Reconnects with the values from the last Set_Appserver call, then logs in again with the
         /// data from the last ProgramLogin call. A login result of 1 becomes a COMException
-        /// carrying the server's error text. Any other result is taken as success.
+        /// carrying the error text, from the server or the transport. Any other result is taken
+        /// as success.
         /// </summary>
         private void InicializaServer()
         {
@@ -76,13 +77,15 @@ namespace KNmRanreBD
 
         /// <summary>
         /// The values are kept so that InicializaServer can rebuild the channel after a connection
-        /// loss. Each call replaces the channel without closing the previous one.
+        /// loss. Each call aborts the previous channel before replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmRanreWCF>(valueA, valueB).Channel;           
         }
 
@@ -107,32 +110,23 @@ namespace KNmRanreBD
             {
                 // FaultException derives from CommunicationException, so this handler must stay
                 // above the CommunicationException one. Otherwise server-side faults would trigger
-                // a reconnect and retry instead of going straight back to the caller.
+                // a reconnect instead of going straight back to the caller.
                 throw new COMException(buex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException cex)
             {
                 // A dropped channel is rebuilt from the stored endpoint values, and the last login
-                // data is replayed before the call is repeated once. An exception thrown during
-                // this retry is not caught by the handlers below, so it reaches the caller
-                // unwrapped.
+                // data is replayed. The updates are not sent again, since the server may have
+                // applied them before the connection dropped; the failure goes to the caller.
+                // An exception thrown by the reconnect is not caught by the handlers below, so it
+                // reaches the caller unwrapped.
                 InicializaServer();
-                object val = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (val == null)
-                    return DBNull.Value;
-
-                return val;
+                throw new COMException(cex.GetType().FullName + cex.Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException tex)
             {
                 InicializaServer();
-                object val = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (val == null)
-                    return DBNull.Value;
-
-                return val;
+                throw new COMException(tex.GetType().FullName + tex.Message);
             }
             catch (Exception ex)
             {
@@ -366,18 +360,18 @@ namespace KNmRanreBD
             }
             catch (CommunicationException cex)
             {
-                // Transport failures here are not thrown. They return 0, with the message in
-                // p_txtError and the int 0 in p_data_out instead of an array. InicializaServer
-                // checks only for 1, so a login that fails this way does not stop the retry.
+                // Transport failures here are not thrown. They return 1, as a refused login does,
+                // with the message in p_txtError and the int 0 in p_data_out instead of an array,
+                // so InicializaServer stops the retry.
                 p_data_out = 0;
                 p_txtError = cex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException tex)
             {
                 p_data_out = 0;
                 p_txtError = tex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -564,23 +558,17 @@ namespace KNmRanreBD
             {
                 throw new COMException(buex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException cex)
             {
+                // The statement is not sent again, since the server may have executed it before
+                // the connection dropped. The channel and the login are rebuilt for the next call.
                 InicializaServer();
-                Object[] par = (object[])pDataIN;
-                Object[] parOut;
-                int retorno = com.EjecutarSQL(par, out parOut, out pStError);
-                pDataOUT = parOut;
-                return retorno;
+                throw new COMException(cex.GetType().FullName + "  " + cex.Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException tex)
             {
                 InicializaServer();
-                Object[] par = (object[])pDataIN;
-                Object[] parOut;
-                int retorno = com.EjecutarSQL(par, out parOut, out pStError);
-                pDataOUT = parOut;
-                return retorno;
+                throw new COMException(tex.GetType().FullName + "  " + tex.Message);
             }
             catch (Exception ex)
             {

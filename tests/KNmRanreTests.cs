@@ -17,7 +17,26 @@ namespace KNmRanreBD.Tests
     /// </summary>
     public class KNmRanreTests : IDisposable
     {
-        private readonly StringWriter salida = new StringWriter();
+        /// <summary>
+        /// Keeps the printed lines. Once a line starts with Corte, it aborts that call's session
+        /// on the server, so the connection drops after the call has run and before its reply.
+        /// </summary>
+        private class Salida : StringWriter
+        {
+            public string Corte;
+
+            public override void WriteLine(string linea)
+            {
+                base.WriteLine(linea);
+                if (Corte != null && linea.StartsWith(Corte))
+                {
+                    Corte = null;
+                    OperationContext.Current.Channel.Abort();
+                }
+            }
+        }
+
+        private readonly Salida salida = new Salida();
         private readonly int puerto = PuertoLibre();
         private ServiceHost host;
 
@@ -153,8 +172,14 @@ namespace KNmRanreBD.Tests
         {
             int errores;
             object owner = "dueno";
-            Assert.Same(DBNull.Value, Conectar().AS_ApplyUpdates("prov", "delta", 5, out errores, ref owner));
+            KNmRanre ranre = Conectar();
+            Assert.Same(DBNull.Value, ranre.AS_ApplyUpdates("prov", "delta", 5, out errores, ref owner));
             Assert.Equal(0, errores);
+
+            // Applied updates are not sent again when the reply is lost.
+            salida.Corte = "AS_ApplyUpdates(";
+            Assert.Throws<COMException>(() => ranre.AS_ApplyUpdates("prov", "delta2", 5, out errores, ref owner));
+            Assert.Equal(1, Lineas("AS_ApplyUpdates(prov, delta2"));
         }
 
         [Fact]
@@ -179,7 +204,11 @@ namespace KNmRanreBD.Tests
             object datos;
             string error;
 
-            Reiniciar();
+            // An executed statement is not sent again when the reply is lost; the login is
+            // replayed, so the next statement goes through.
+            salida.Corte = "EjecutarSQL(";
+            Assert.Throws<COMException>(() => ranre.EjecutarSQL(new object[] { "INSERT 1" }, out datos, out error));
+            Assert.Equal(1, Lineas("EjecutarSQL(INSERT 1)"));
             Assert.Equal(0, ranre.EjecutarSQL(new object[] { "SELECT 2" }, out datos, out error));
             Assert.Equal(new object[] { "SELECT 2" }, (object[])datos);
 
