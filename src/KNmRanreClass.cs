@@ -15,7 +15,7 @@ namespace KNmRanreBD
     [Guid("D80FAF71-5F6B-42BE-B25D-BCA434FC6ABF")]
     public interface IKNmRanre
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -42,8 +42,8 @@ namespace KNmRanreBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_Servidor;
+        private string g_Puerto;
         /// <summary>
         /// Shown to the user in place of the transport error text when a timeout or lost connection
         /// is not retried.
@@ -68,7 +68,7 @@ namespace KNmRanreBD
         {
             // A channel that has failed cannot be reused, so a new one is always created here
             // before the login is replayed.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Puerto);
             if (ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -79,14 +79,14 @@ namespace KNmRanreBD
         /// The values are kept so that InicializaServer can rebuild the channel after a connection
         /// loss. Each call aborts the previous channel before replacing it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pStServidor;
+            g_Puerto = pStPuerto;
 
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmRanreWCF>(valueA, valueB).Channel;           
+            com = new ServiceWrapper<IKNmRanreWCF>(pStServidor, pStPuerto).Channel;           
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
