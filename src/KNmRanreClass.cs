@@ -498,8 +498,7 @@ namespace KNmRanreBD
             try
             {
                 Object[] par = (object[])pDataIN;
-                int retorno = com.GenerarRMT(par);
-                return retorno;
+                return com.GenerarRMT(par);
             }
             catch (FaultException buex)
             {
@@ -586,8 +585,8 @@ namespace KNmRanreBD
             if (com != null)
             {
                 // Closing a faulted channel throws, so a faulted channel is aborted instead. The
-                // cast works because the proxy returned by ServiceWrapper's Channel is cast to
-                // IClientChannel here.
+                // cast works because the proxy returned by ServiceWrapper's Channel also implements
+                // IClientChannel.
                 if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
                     ((IClientChannel)com).Abort();
